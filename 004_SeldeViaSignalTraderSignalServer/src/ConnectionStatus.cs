@@ -1,0 +1,9 @@
+namespace SeldeVia.SignalTrader.SignalServers;
+
+public enum ConnectionStatus
+{
+    Connected,
+    Reconnected,
+    Reconnecting,
+    Disconnected
+}
