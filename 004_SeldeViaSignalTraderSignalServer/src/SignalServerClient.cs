@@ -14,6 +14,7 @@ public sealed class SignalServerClient
 {
     public const string BaseAddress = "http://203.0.113.10";
     private readonly IConfiguration _configuration;
+    private readonly string _baseAddress;
     private readonly RestClient _restClient;
     private HubConnection? _connection;
 
@@ -34,7 +35,8 @@ public sealed class SignalServerClient
     public SignalServerClient(IConfiguration configuration)
     {
         _configuration = configuration;
-        _restClient = new RestClient(BaseAddress);
+        _baseAddress = configuration["SignalServer:BaseAddress"] ?? BaseAddress;
+        _restClient = new RestClient(_baseAddress);
     }
     
     public async Task ConnectAsync(string userId)
@@ -168,8 +170,8 @@ public sealed class SignalServerClient
     {
         var builder = new HubConnectionBuilder()
             .WithAutomaticReconnect(new RetryPolicy())
-            .WithUrl($"{BaseAddress}/ws?userId={userId.ToBase64()}")
-            .WithAutomaticReconnect()
+            .WithUrl($"{_baseAddress}/ws?userId={userId.ToBase64()}")
+            .ConfigureLogging(logging => logging.AddSerilog(CreateSignalRLogger(configuration), dispose: true))
             .Build();
         return builder;
     }
@@ -275,8 +277,8 @@ public sealed class SignalServerClient
 
             if (response.StatusCode == 0)
             {
-                Log.Error($$"""Server did not respond to request: {{BaseAddress}}""");
-                throw new ServerNoResponseException(BaseAddress);
+                Log.Error($$"""Server did not respond to request: {{_baseAddress}}""");
+                throw new ServerNoResponseException(_baseAddress);
             }
             
             Log.Information($"Response Status Code: {response.StatusCode}");
