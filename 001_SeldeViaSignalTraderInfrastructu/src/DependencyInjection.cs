@@ -10,6 +10,7 @@ using Serilog.Formatting.Display;
 using Serilog.Sinks.WPF;
 using System;
 using System.IO;
+using System.Text;
 
 namespace SeldeVia.SignalTrader.Infrastructure
 {
@@ -17,6 +18,8 @@ namespace SeldeVia.SignalTrader.Infrastructure
     {
         public static IServiceCollection AddInfrastructure(this IServiceCollection services)
         {
+            // FileHelper.ReadLines 以 code page 950 讀取訊號檔
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             services.AddLogging();
             services.AddPersistence();
             services.AddSingleton<FileMonitorService>();

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -11,13 +12,17 @@ public sealed class StandIn : IDisposable
 
     private readonly Process _process;
 
-    private StandIn(Process process, string address)
+    private StandIn(Process process, string address, ConcurrentQueue<string> output)
     {
         _process = process;
         Address = address;
+        Output = output;
     }
 
     public string Address { get; }
+
+    /// <summary>The lines the stand-in printed so far.</summary>
+    public ConcurrentQueue<string> Output { get; }
 
     public static async Task<StandIn> StartAsync(string name)
     {
@@ -27,7 +32,8 @@ public sealed class StandIn : IDisposable
             WorkingDirectory = AppContext.BaseDirectory,
             RedirectStandardOutput = true,
         })!;
-        process.OutputDataReceived += (_, _) => { };
+        var output = new ConcurrentQueue<string>();
+        process.OutputDataReceived += (_, e) => output.Enqueue(e.Data ?? string.Empty);
         process.BeginOutputReadLine();
         for (var tries = 0; ; tries++)
         {
@@ -35,7 +41,7 @@ public sealed class StandIn : IDisposable
             {
                 using var probe = new TcpClient();
                 await probe.ConnectAsync(IPAddress.Loopback, port);
-                return new StandIn(process, $"http://127.0.0.1:{port}");
+                return new StandIn(process, $"http://127.0.0.1:{port}", output);
             }
             catch (SocketException) when (tries < 150)
             {
@@ -51,6 +57,17 @@ public sealed class StandIn : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    /// <summary>Waits until the condition holds, or fails after <see cref="Timeout"/>.</summary>
+    public static async Task EventuallyAsync(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow + Timeout;
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "The condition did not hold in time.");
+            await Task.Delay(50);
+        }
     }
 
     public void Dispose()

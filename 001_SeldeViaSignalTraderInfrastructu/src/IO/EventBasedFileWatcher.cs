@@ -36,6 +36,7 @@ namespace SeldeVia.SignalTrader.Infrastructure.IO
 
         public override void Start()
         {
+            RememberPresentLines();
             _fileSystemWatcher.EnableRaisingEvents = true;
         }
 

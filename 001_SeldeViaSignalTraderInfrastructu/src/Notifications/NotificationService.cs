@@ -1,14 +1,16 @@
+using Microsoft.Extensions.Configuration;
 using RestSharp;
 
 namespace SeldeVia.SignalTrader.Infrastructure.Notifications
 {
     public sealed class NotificationService
     {
+        public const string BaseAddress = "https://notify-api.line.me";
         private readonly RestClient _restClient;
 
-        public NotificationService()
+        public NotificationService(IConfiguration configuration)
         {
-            _restClient = new RestClient("https://notify-api.line.me");
+            _restClient = new RestClient(configuration["LineNotify:BaseAddress"] ?? BaseAddress);
         }
 
         public async Task SendAsync(LineNotification notification)
