@@ -800,7 +800,7 @@ public sealed class SorClient : IDisposable
                 LeavesQty = pGUI_STOCKS_ORD["LeavesQty"],
                 CumQty = pGUI_STOCKS_ORD["CumQty"],
                 CumAmt = pGUI_STOCKS_ORD["CumAmt"],
-                CumAmtLeg1 = pGUI_STOCKS_ORD["CumAmtLef1"],
+                CumAmtLeg1 = pGUI_STOCKS_ORD["CumAmtLeg1"],
                 CumAmtLeg2 = pGUI_STOCKS_ORD["CumAmtLeg2"],
                 TrxHHMMSSsss = pGUI_STOCKS_ORD["TrxHHMMSSsss"],
                 LastDealHHMMSSsss = pGUI_STOCKS_ORD["LastDealHHMMSSsss"],
