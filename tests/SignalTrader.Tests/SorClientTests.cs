@@ -21,10 +21,14 @@ public class SorClientTests
         return client;
     }
 
-    private static TaskCompletionSource<OrderMessage> NextFill(SorClient client)
+    /// <summary>The fill of the order of that side and symbol; the sign-in's replay brings earlier orders too.</summary>
+    private static TaskCompletionSource<OrderMessage> NextFill(SorClient client, string side, string symbol)
     {
         var filled = new TaskCompletionSource<OrderMessage>();
-        client.OrderMessageReceived += (_, message) => { if (message.OrderStatus == 2) filled.TrySetResult(message); };
+        client.OrderMessageReceived += (_, message) =>
+        {
+            if ((message.OrderStatus, message.Side, message.Symbol) == (2, side, symbol)) filled.TrySetResult(message);
+        };
         return filled;
     }
 
@@ -33,17 +37,17 @@ public class SorClientTests
     {
         using (var first = await SignInAsync("A123456789", "sor1234"))
         {
-            var filled = NextFill(first);
+            var filled = NextFill(first, "B", "MXFL6");
             first.PlaceOrderDomestic(first.GetAccounts()[0], SorOrderSide.Buy, "MXFL6", 1, SorOrderType.Market, SorTimeInForce.Ioc, 0);
             await filled.Task.WaitAsync(StandIn.Timeout);
         }
 
         using var second = new SorClient();
-        var replayed = NextFill(second);
+        var replayed = NextFill(second, "B", "MXFL6");
         await SignInAsync("A123456789", "sor1234", second);
 
         Assert.Equal("F002000-9801234", Assert.Single(second.GetAccounts()).ToString());
-        Assert.Equal("MXFL6", (await replayed.Task.WaitAsync(StandIn.Timeout)).Symbol);
+        await replayed.Task.WaitAsync(StandIn.Timeout);
     }
 
     [Theory]
@@ -104,10 +108,10 @@ public class SorClientTests
         var acks = new ConcurrentQueue<uint>();
         client.OnRequestAck = (_, code, _) => acks.Enqueue(code);
 
-        var domestic = NextFill(client);
+        var domestic = NextFill(client, "S", "TXFL6");
         client.PlaceOrderDomestic(account, SorOrderSide.Sell, "TXFL6", 2, SorOrderType.Limit, SorTimeInForce.Rod, 23010m);
         var message = await domestic.Task.WaitAsync(StandIn.Timeout);
-        var oversea = NextFill(client);
+        var oversea = NextFill(client, "B", "TXFL6");
         client.PlaceOrderOversea(account, SorOrderSide.Buy, "TXFL6", 1, SorOrderType.Limit, SorTimeInForce.Fok, 23005m);
         var overseaMessage = await oversea.Task.WaitAsync(StandIn.Timeout);
 
@@ -121,7 +125,7 @@ public class SorClientTests
     public async Task SignedAccountsSendTheCaSignatureAndAFailedSigningSendsNothing()
     {
         using var signed = await SignInAsync("B223456789", "sor2234");
-        var filled = NextFill(signed);
+        var filled = NextFill(signed, "B", "TXFL6");
         signed.PlaceOrderDomestic(signed.GetAccounts()[0], SorOrderSide.Buy, "TXFL6", 1, SorOrderType.Market, SorTimeInForce.Ioc, 0);
         Assert.Equal("", (await filled.Task.WaitAsync(StandIn.Timeout)).LastMessage);
 
@@ -144,7 +148,7 @@ public class SorClientTests
     {
         using var client = await SignInAsync("E523456789", "sor5234");
         var account = client.GetAccounts()[0];
-        var filled = NextFill(client);
+        var filled = NextFill(client, "B", "TXFL6");
         client.PlaceOrderDomestic(account, SorOrderSide.Buy, "TXFL6", 2, SorOrderType.Limit, SorTimeInForce.Rod, 22900m);
         await filled.Task.WaitAsync(StandIn.Timeout);
         var balance = new TaskCompletionSource<DomesticBalanceMessage>();

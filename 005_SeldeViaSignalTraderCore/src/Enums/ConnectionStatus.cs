@@ -1,0 +1,8 @@
+namespace SeldeVia.SignalTrader.Core.Enums;
+
+public enum ConnectionStatus
+{
+    Disconnected,
+    Connecting,
+    Connected
+}

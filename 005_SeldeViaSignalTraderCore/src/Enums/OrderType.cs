@@ -1,0 +1,7 @@
+namespace SeldeVia.SignalTrader.Core.Enums;
+
+public enum OrderType
+{
+    Limit,
+    Market
+}
