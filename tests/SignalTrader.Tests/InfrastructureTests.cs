@@ -88,7 +88,7 @@ public sealed class InfrastructureTests : IDisposable
     [Fact]
     public async Task EventWatcherWithoutRememberLastLineTakesTheLastLine()
     {
-        Provider().Dispose();
+        Provider().Dispose(); // AddInfrastructure registers code page 950, which the watcher reads with
         var signals = new ConcurrentQueue<MultiChartsSignalRawData>();
         using var watcher = new FileWatcherBuilder<MultiChartsSignalRawData>()
             .BasedOn(FileWatcherTriggerMode.Event)

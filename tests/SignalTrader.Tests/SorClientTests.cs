@@ -167,7 +167,8 @@ public class SorClientTests
 
         var b = await balance.Task.WaitAsync(StandIn.Timeout);
         Assert.Equal((600000m, 40000m, 640000m), (b.Balance, b.UnrealizedPnlFutures, b.Equity));
-        Assert.Equal(("USD", 40000m), ((await oversea.Task.WaitAsync(StandIn.Timeout)).Currency, oversea.Task.Result.UnrealizedPnl));
+        var o = await oversea.Task.WaitAsync(StandIn.Timeout);
+        Assert.Equal(("USD", 40000m), (o.Currency, o.UnrealizedPnl));
         var p = await position.Task.WaitAsync(StandIn.Timeout);
         Assert.Equal(("TXFL6", "B", 2m, 22900m), (p.Symbol, p.Side, p.Quantity, p.AveragePrice));
         Assert.StartsWith("作業失敗! ", await error.Task.WaitAsync(StandIn.Timeout));
