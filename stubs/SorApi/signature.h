@@ -13,18 +13,25 @@ static void sor_signature(const char *secret, const char *data, char *out, int s
     snprintf(out, size, "%016llx", h);
 }
 
-/* Reads the secret of an account's certificate ("cert IVACNO SECRET") from sorapi-data.txt in the
- * folder of the library holding `symbol`; 0 when there is none. */
+/* Opens sorapi-data.txt in the folder of the library holding `symbol`; NULL when it can't. */
 #include <dlfcn.h>
-static int sor_cert_secret(void *symbol, const char *account, char *secret, int size)
+static FILE *sor_data_file(void *symbol)
 {
     Dl_info info;
-    char path[4096], line[512], id[128], key[256];
-    if (!dladdr(symbol, &info)) return 0;
+    char path[4096];
+    if (!dladdr(symbol, &info)) return NULL;
     snprintf(path, sizeof path, "%s", info.dli_fname);
     char *slash = strrchr(path, '/');
     snprintf(slash ? slash + 1 : path, sizeof path - (slash ? slash + 1 - path : 0), "sorapi-data.txt");
-    FILE *f = fopen(path, "r");
+    return fopen(path, "r");
+}
+
+/* Reads the secret of an account's certificate ("cert IVACNO SECRET") from the data file; 0 when
+ * there is none. */
+static int sor_cert_secret(void *symbol, const char *account, char *secret, int size)
+{
+    char line[512], id[128], key[256];
+    FILE *f = sor_data_file(symbol);
     int found = 0;
     while (f && !found && fgets(line, sizeof line, f))
         if (sscanf(line, "cert %127s %255s", id, key) == 2 && strcmp(id, account) == 0)

@@ -65,13 +65,10 @@ static char *dupf(const char *fmt, ...)
 
 static void load_store(void)
 {
-    char path[4096], line[512];
-    Dl_info info;
-    if (store.loaded || !dladdr((void *)load_store, &info)) return;
+    char line[512];
+    if (store.loaded) return;
     store.loaded = 1;
-    snprintf(path, sizeof path, "%s", info.dli_fname);
-    strcpy(strrchr(path, '/') ? strrchr(path, '/') + 1 : path, "sorapi-data.txt");
-    FILE *f = fopen(path, "r");
+    FILE *f = sor_data_file((void *)load_store);
     while (f && fgets(line, sizeof line, f)) {
         User *u = &store.users[store.nusers];
         Price *p = &store.prices[store.nprices];
