@@ -330,7 +330,7 @@ public sealed class SorClient : IDisposable
             else if (newCommandId - preCommandId >= 1)
             {
                 var range = (preCommandId += 1);
-                Console.WriteLine("送出Request {1} - {2}", range, newCommandId);
+                Console.WriteLine("送出Request {0} - {1}", range, newCommandId);
             }
         }
         else
@@ -404,7 +404,7 @@ public sealed class SorClient : IDisposable
             else if (newCommandId - preCommandId >= 1)
             {
                 var range = (preCommandId += 1);
-                Console.WriteLine("送出Request {1} - {2}", range, newCommandId);
+                Console.WriteLine("送出Request {0} - {1}", range, newCommandId);
             }
         }
         else
@@ -811,6 +811,8 @@ public sealed class SorClient : IDisposable
             // Raised once for each report pair that reaches this point.
             OrderMessageReceived?.Invoke(this, guiOrderMessage);
         }
+
+        OnReport?.Invoke(this, result);
     }
 
     /// <summary>
