@@ -1,9 +1,9 @@
 /* Stand-in for SorApi.dll, the broker's native order-routing client, which can't be had here.
  * It reads the server address it answers at, users (password, sgnact, flow control), accounts
- * (cash), certificates and reference prices from sorapi-data.txt beside it, signs users in, fills
- * new orders at once, keeps each user's reports for 0x83, and answers QBal, QBalF and QINV from the
- * account's cash and fills. Each client runs its requests on a thread of its own and answers
- * through the callbacks it was created with. */
+ * (cash), certificates and reference prices with margins from sorapi-data.txt beside it, signs
+ * users in, fills new orders at once, keeps each user's reports for 0x83, and answers QBal, QBalF
+ * and QINV from the account's cash and fills. Each client runs its requests on a thread of its
+ * own and answers through the callbacks it was created with. */
 #define _GNU_SOURCE
 #include <limits.h>
 #include <pthread.h>
@@ -33,7 +33,7 @@ typedef struct { char symbol[32], date[16]; long qty; double avg; } Position;
 typedef struct { char brk[16], ivac[32], sub[16]; double cash, realized; int npos; Position pos[32]; } Account;
 typedef struct Client Client;
 typedef struct { char id[64], password[64]; int sgnact, orate, oratems, nacc; Account acc[4]; Client *session; char *reports; } User;
-typedef struct { char symbol[32]; double price, point_value; } Price;
+typedef struct { char symbol[32]; double price, point_value, initial_margin, maintenance_margin; } Price;
 static struct { int loaded; char server[128]; int nusers, nprices; User users[16]; Price prices[32]; long next_rid; pthread_mutex_t lock; }
     store = { .lock = PTHREAD_MUTEX_INITIALIZER };
 
@@ -75,7 +75,8 @@ static void load_store(void)
         char owner[64]; Account a = { 0 };
         if (sscanf(line, "server %127s", store.server) == 1) continue;
         if (sscanf(line, "user %63s %63s %d %d %d", u->id, u->password, &u->sgnact, &u->orate, &u->oratems) == 5) store.nusers++;
-        else if (sscanf(line, "price %31s %lf %lf", p->symbol, &p->price, &p->point_value) == 3) store.nprices++;
+        else if (sscanf(line, "price %31s %lf %lf %lf %lf", p->symbol, &p->price, &p->point_value,
+                        &p->initial_margin, &p->maintenance_margin) == 5) store.nprices++;
         else if (sscanf(line, "account %63s %15s %31s %15s %lf", owner, a.brk, a.ivac, a.sub, &a.cash) == 5)
             for (int i = 0; i < store.nusers; i++)
                 if (!strcmp(store.users[i].id, owner)) {
@@ -209,12 +210,17 @@ static void fill(Account *a, const char *symbol, long delta, double price, doubl
     if (p->qty == 0) p->avg = 0;
 }
 
-static double unrealized(Account *a)
+/* The unrealized P&L and the initial and maintenance margins of the account's open positions. */
+static double unrealized(Account *a, double *initial_margin, double *maintenance_margin)
 {
     double sum = 0;
+    *initial_margin = *maintenance_margin = 0;
     for (int i = 0; i < a->npos; i++) {
         Price *pr = find_price(a->pos[i].symbol);
-        if (pr) sum += (pr->price - a->pos[i].avg) * a->pos[i].qty * pr->point_value;
+        if (!pr) continue;
+        sum += (pr->price - a->pos[i].avg) * a->pos[i].qty * pr->point_value;
+        *initial_margin += labs(a->pos[i].qty) * pr->initial_margin;
+        *maintenance_margin += labs(a->pos[i].qty) * pr->maintenance_margin;
     }
     return sum;
 }
@@ -270,13 +276,13 @@ static char *new_order(User *u, const char *request, char **f, int n)
 
 #define F(i) (n > (i) ? f[i] : "")
     char *text = dupf("TwfOrd\n%ld\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s"
-                      "\nTwfOrd\001TwfNew\n%ld\001F%05ld\001%s\001%s\001%g\001%s\001%ld\001%d\001%d\001%s\001%s",
+                      "\nTwfOrd\001TwfNew\n%ld\001F%05ld\001%s\001%s\001%.2f\001%s\001%ld\001%d\001%d\001%s\001%s",
                       rid, u->id, F(0), F(1), F(2), F(3), F(4), F(7), F(6), F(8), F(5), F(9),
                       rid, rid, F(7), F(6), price, F(9), *message ? 0 : qty, 0,
                       *message ? ORDER_REJECTED : ORDER_ACCEPTED, hhmmss, message);
     if (!*message) {
         fill(a, f[4], !strcmp(f[3], "S") ? -qty : qty, price, pr->point_value);
-        char *deal = dupf("%s\nTwfOrd\001TwfDeal\n%ld\001%ld\001%g\001%ld\001%g\001%g\0010\001%d\001%s\n\n%ld\001%g\001%s",
+        char *deal = dupf("%s\nTwfOrd\001TwfDeal\n%ld\001%ld\001%.2f\001%ld\001%.2f\001%.2f\0010\001%d\001%s\n\n%ld\001%.2f\001%s",
                           text, rid, qty, price, qty, qty * price, qty * price, ORDER_FILLED, hhmmss, qty, price, hhmmss);
         free(text);
         text = deal;
@@ -300,11 +306,11 @@ static Result *query(User *u, const char *id, char **f, int n)
         table_add(table_new(r, "Error", "ErrMsg"), "Account %s not found", ivac ? ivac : "");
         return r;
     }
-    double unpl = unrealized(a), balance = a->cash + a->realized;
+    double im, mm, unpl = unrealized(a, &im, &mm), balance = a->cash + a->realized;
     if (!strcmp(task, "QBal")) {
         const char *mcode = param(f, n, "MCODE");
-        table_add(table_new(r, "QBal", QBAL_FIELDS), "%s|%s|%s|%s|%s|%s|0|0|%.2f|%.2f|0|0|%.2f|1|0|0|0|%.2f|QBal",
-                  hms, date, hms, a->brk, a->ivac, mcode ? mcode : "TWD", unpl, balance, a->realized, balance + unpl);
+        table_add(table_new(r, "QBal", QBAL_FIELDS), "%s|%s|%s|%s|%s|%s|%.2f|%.2f|%.2f|%.2f|0|0|%.2f|1|0|0|0|%.2f|QBal",
+                  hms, date, hms, a->brk, a->ivac, mcode ? mcode : "TWD", im, mm, unpl, balance, a->realized, balance + unpl);
     } else if (!strcmp(task, "QBalF")) {
         const char *currency = param(f, n, "CURRENCY");
         table_add(table_new(r, "QBalF", QBALF_FIELDS), "%s|%s|%s|%s|%.2f|%.2f|%.2f|%.2f|QBalF",
@@ -315,8 +321,9 @@ static Result *query(User *u, const char *id, char **f, int n)
             Position *p = &a->pos[i];
             Price *pr = find_price(p->symbol);
             if (p->qty == 0 || !pr) continue;
-            table_add(t, "%s|%s|%s|%s|%s|%ld|%.2f|TWD|-|0|0|%.2f|QINV", a->brk, a->ivac, p->date, p->qty > 0 ? "B" : "S",
-                      p->symbol, labs(p->qty), p->avg, (pr->price - p->avg) * p->qty * pr->point_value);
+            table_add(t, "%s|%s|%s|%s|%s|%ld|%.2f|TWD|-|%.2f|%.2f|%.2f|QINV", a->brk, a->ivac, p->date, p->qty > 0 ? "B" : "S",
+                      p->symbol, labs(p->qty), p->avg, labs(p->qty) * pr->initial_margin, labs(p->qty) * pr->maintenance_margin,
+                      (pr->price - p->avg) * p->qty * pr->point_value);
         }
     } else {
         table_add(table_new(r, "Error", "ErrMsg"), "Unknown task %s", task);
@@ -357,9 +364,12 @@ static void release_session(Client *c)
     c->state = STATE_DISCONNECTED;
 }
 
+/* A new sign-in first ends the client's session, whether it is accepted or refused. */
 static void run_connect(Client *c, Job *j)
 {
     const char *error = NULL;
+    release_session(c);
+    c->state = STATE_CONNECTING;
     pthread_mutex_lock(&store.lock);
     load_store();
     User *u = NULL;
@@ -485,6 +495,7 @@ void CSorClient_Delete(Client **cli)
     pthread_mutex_destroy(&c->lock);
     pthread_cond_destroy(&c->cond);
     free(c);
+    *cli = NULL;
 }
 
 void CSorClient_Connect(Client **cli, const char *address, const char *name, const char *version,

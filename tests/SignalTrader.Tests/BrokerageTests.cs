@@ -15,9 +15,9 @@ public sealed class BrokerageTests : IAsyncLifetime
     private readonly ConcurrentQueue<ConnectionStatus> _statuses = new();
     private readonly ConcurrentQueue<OrderExecutedEvent> _executions = new();
 
-    private static Dictionary<string, object> Options(string password = "sor4234") => new()
+    private static Dictionary<string, object> Options(string password = "sor4234", string user = "D423456789") => new()
     {
-        ["Address"] = "127.0.0.1:7500", ["SystemId"] = "FUT", ["UserId"] = "D423456789", ["Password"] = password
+        ["Address"] = "127.0.0.1:7500", ["SystemId"] = "FUT", ["UserId"] = user, ["Password"] = password
     };
 
     private IBrokerage Brokerage => _service.Brokerages[Sinopac];
@@ -41,25 +41,19 @@ public sealed class BrokerageTests : IAsyncLifetime
             await _service.DisconnectAsync(Sinopac);
     }
 
-    private async Task<Order> FilledOrderAsync(Account account)
-    {
-        await Brokerage.PlaceOrderAsync(account, TradeType.Buy, "TXFL6", 2, 22950m, OrderType.Limit, TimeInForce.Rod);
-        await StandIn.EventuallyAsync(() => _executions.Any(e => e.Order.Status == 2));
-        return _executions.Last().Order;
-    }
-
     [Fact]
     public async Task ConnectSignsInAndASecondCallConnectsWithTheNewOptions()
     {
         var logs = new ConcurrentQueue<LogEvent>();
         _service.Log += (_, e) => logs.Enqueue(e);
-        var options = Options();
+        var options = Options("sor6234", "F623456789");
 
         await _service.ConnectAsync(Sinopac, options);
 
         Assert.Same(options, Brokerage.ConnectionOptions);
         Assert.Equal([ConnectionStatus.Connecting, ConnectionStatus.Connected, ConnectionStatus.Connecting, ConnectionStatus.Connected], _statuses);
-        Assert.Contains(logs, log => log.Message.StartsWith("D423456789 signed in") && log.Source == Sinopac);
+        Assert.Contains(logs, log => log.Message.StartsWith("F623456789 signed in") && log.Source == Sinopac);
+        Assert.Equal(new Account("F002000", "9806234", ""), Assert.Single(await Brokerage.GetAccountsAsync()));
     }
 
     [Fact]
@@ -69,9 +63,10 @@ public sealed class BrokerageTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task RefusedSignInRaisesErrorAndEndsDisconnected()
+    public async Task DisconnectThenARefusedSignInRaisesErrorAndEndsDisconnected()
     {
         await _service.DisconnectAsync(Sinopac);
+        Assert.Equal(ConnectionStatus.Disconnected, Brokerage.Status);
         var errors = new ConcurrentQueue<ErrorEvent>();
         _service.Error += (_, e) => errors.Enqueue(e);
 
@@ -79,14 +74,6 @@ public sealed class BrokerageTests : IAsyncLifetime
 
         Assert.Equal(20004, Assert.Single(errors).Code);
         Assert.Equal(ConnectionStatus.Disconnected, Brokerage.Status);
-    }
-
-    [Fact]
-    public async Task DisconnectEndsDisconnected()
-    {
-        await _service.DisconnectAsync(Sinopac);
-
-        Assert.Equal(ConnectionStatus.Disconnected, _statuses.Last());
     }
 
     [Fact]
@@ -109,36 +96,24 @@ public sealed class BrokerageTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task PositionsArriveAsPositionUpdated()
+    public async Task PlacedOrderIsExecutedAsReportsArriveAndShowsInOrdersAndPositions()
     {
         var account = (await Brokerage.GetAccountsAsync()).Single();
-        await FilledOrderAsync(account);
         var updated = new TaskCompletionSource<PositionUpdatedEvent>();
         _service.PositionUpdated += (_, e) => updated.TrySetResult(e);
 
+        await Brokerage.PlaceOrderAsync(account, TradeType.Buy, "TXFL6", 2, 22950m, OrderType.Limit, TimeInForce.Rod);
+        await StandIn.EventuallyAsync(() => _executions.Any(e => e.Order.Status == 2));
         await Brokerage.GetPositionsAsync(account);
 
+        var order = _executions.Last().Order;
+        Assert.Equal([1, 2], _executions.Select(e => e.Order.Status));
+        Assert.Equal(("TXFL6", TradeType.Buy, 22950m, 2m, 2m), (order.Symbol, order.Side, order.Price, order.Quantity, order.FilledQuantity));
+        Assert.Contains(order, await Brokerage.GetOrdersAsync());
+        Assert.All(await Brokerage.GetOrdersAsync(), o => Assert.Equal(2, o.Status));
         var position = await updated.Task.WaitAsync(StandIn.Timeout);
         Assert.Equal((account, "TXFL6", TradeType.Buy), (position.Account, position.Symbol, position.Side));
         Assert.True(position.Quantity >= 2);
-    }
-
-    [Fact]
-    public async Task PlacedOrderIsExecutedAsReportsArrive()
-    {
-        var order = await FilledOrderAsync((await Brokerage.GetAccountsAsync()).Single());
-
-        Assert.Equal([1, 2], _executions.Select(e => e.Order.Status));
-        Assert.Equal(("TXFL6", TradeType.Buy, 22950m, 2m, 2m), (order.Symbol, order.Side, order.Price, order.Quantity, order.FilledQuantity));
-    }
-
-    [Fact]
-    public async Task OrdersGiveTheLatestStateOfEachOrder()
-    {
-        var order = await FilledOrderAsync((await Brokerage.GetAccountsAsync()).Single());
-
-        Assert.Contains(order, await Brokerage.GetOrdersAsync());
-        Assert.All(await Brokerage.GetOrdersAsync(), o => Assert.Equal(2, o.Status));
     }
 
     [Fact]

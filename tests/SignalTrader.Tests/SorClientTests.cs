@@ -83,42 +83,60 @@ public class SorClientTests
     }
 
     [Fact]
-    public async Task ChangePasswordAnswersThroughItsEvent()
+    public async Task ChangePasswordAnswersThroughItsEventAndTheNewPasswordSignsIn()
     {
-        using var client = await SignInAsync("A123456789", "sor1234");
-        var results = new BlockingCollection<string>();
-        client.OnChangePasswordResult = (_, _, result) => results.Add(result);
+        using var client = await SignInAsync("G723456789", "sor7234");
+        var results = new ConcurrentQueue<string>();
+        client.OnChangePasswordResult = (_, _, result) => results.Enqueue(result);
 
-        client.ChangePassword("A123456789", "sor1234", "new1234");
-        client.ChangePassword("A123456789", "sor1234", "other");
-        client.ChangePassword("A123456789", "new1234", "sor1234");
+        client.ChangePassword("G723456789", "sor7234", "new7234");
+        client.ChangePassword("G723456789", "sor7234", "other");
 
-        Assert.True(results.TryTake(out var changed, StandIn.Timeout));
-        Assert.True(results.TryTake(out var refused, StandIn.Timeout));
-        Assert.True(results.TryTake(out var restored, StandIn.Timeout));
-        Assert.Equal(("Password changed.", "Password changed."), (changed, restored));
-        Assert.Contains("20004", refused);
+        await StandIn.EventuallyAsync(() => results.Count == 2);
+        Assert.Equal("Password changed.", results.First());
+        Assert.Contains("20004", results.Last());
+        await SignInAsync("G723456789", "new7234", client);
     }
 
     [Fact]
-    public async Task OrdersAreAcknowledgedAndTheirReportsBuildOneOrder()
+    public async Task OrdersAreAcknowledgedAndTheirRawReportsArriveAndBuildOneOrder()
     {
         using var client = await SignInAsync("A123456789", "sor1234");
         var account = client.GetAccounts()[0];
         var acks = new ConcurrentQueue<uint>();
+        var report = new TaskCompletionSource<string>();
         client.OnRequestAck = (_, code, _) => acks.Enqueue(code);
+        client.OnReport = (_, text) => report.TrySetResult(text);
 
         var domestic = NextFill(client, "S", "TXFL6");
-        client.PlaceOrderDomestic(account, SorOrderSide.Sell, "TXFL6", 2, SorOrderType.Limit, SorTimeInForce.Rod, 23010m);
+        client.PlaceOrderDomestic(account, SorOrderSide.Sell, "TXFL6", 2, SorOrderType.Limit, SorTimeInForce.Rod, 23010.25m);
         var message = await domestic.Task.WaitAsync(StandIn.Timeout);
         var oversea = NextFill(client, "B", "TXFL6");
         client.PlaceOrderOversea(account, SorOrderSide.Buy, "TXFL6", 1, SorOrderType.Limit, SorTimeInForce.Fok, 23005m);
         var overseaMessage = await oversea.Task.WaitAsync(StandIn.Timeout);
 
-        Assert.Equal(("F002000", "9801234", "S", "TXFL6", "2", "23010", "2", "0", "46020"),
+        Assert.Equal(("F002000", "9801234", "S", "TXFL6", "2", "23010.25", "2", "0", "46020.50"),
             (message.BrkNo, message.IvacNo, message.Side, message.Symbol, message.OrgQty, message.DealPri, message.CumQty, message.LeavesQty, message.CumAmtLeg1));
         Assert.Equal(("B", "F", "1"), (overseaMessage.Side, overseaMessage.OrgTIF, overseaMessage.DealQty));
         Assert.Equal(2, acks.Count(code => code == SorFlowControlHandler.OrderMessageCode));
+        Assert.StartsWith("TwfOrd\n", await report.Task.WaitAsync(StandIn.Timeout));
+    }
+
+    [Fact]
+    public async Task OrdersFromSeveralThreadsAreAllSentAndThosePastTheRateWaitForTheNextWindow()
+    {
+        using var client = await SignInAsync("H823456789", "sor8234");
+        var account = client.GetAccounts()[0];
+        var fills = 0;
+        client.OrderMessageReceived += (_, message) => { if (message.OrderStatus == 2) Interlocked.Increment(ref fills); };
+        var clock = Stopwatch.StartNew();
+
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+            client.PlaceOrderDomestic(account, SorOrderSide.Buy, "MXFL6", 1, SorOrderType.Market, SorTimeInForce.Ioc, 0),
+            TaskCreationOptions.LongRunning)));
+
+        Assert.True(clock.ElapsedMilliseconds >= 500, "ORate 4 in ORateMS 500: the last four wait for the next window.");
+        await StandIn.EventuallyAsync(() => fills == 8);
     }
 
     [Fact]
@@ -166,11 +184,11 @@ public class SorClientTests
         client.QueryPositionDomestic(new QueryPositionDomesticRequest(client.QueryId).Account(account with { Number = "0000000" }));
 
         var b = await balance.Task.WaitAsync(StandIn.Timeout);
-        Assert.Equal((600000m, 40000m, 640000m), (b.Balance, b.UnrealizedPnlFutures, b.Equity));
+        Assert.Equal((600000m, 40000m, 640000m, 644000m, 494000m), (b.Balance, b.UnrealizedPnlFutures, b.Equity, b.InitialMargins, b.MaintenanceMargins));
         var o = await oversea.Task.WaitAsync(StandIn.Timeout);
         Assert.Equal(("USD", 40000m), (o.Currency, o.UnrealizedPnl));
         var p = await position.Task.WaitAsync(StandIn.Timeout);
-        Assert.Equal(("TXFL6", "B", 2m, 22900m), (p.Symbol, p.Side, p.Quantity, p.AveragePrice));
+        Assert.Equal(("TXFL6", "B", 2m, 22900m, 644000m, 494000m), (p.Symbol, p.Side, p.Quantity, p.AveragePrice, p.InitialMargins, p.MaintenanceMargins));
         Assert.StartsWith("作業失敗! ", await error.Task.WaitAsync(StandIn.Timeout));
     }
 
@@ -185,23 +203,10 @@ public class SorClientTests
         Assert.Equal(SorClient.Errors.DuplicateSignIn.Code, await refused.Task.WaitAsync(StandIn.Timeout));
 
         first.Dispose();
+        first.Dispose();
 
         await SignInAsync("A123456789", "sor1234", second);
         Assert.True(second.IsSessionConnected);
-    }
-
-    [Fact]
-    public void FlowControlAllowsRateRequestsInTheWindow()
-    {
-        var handler = new SorFlowControlHandler(default);
-        var clock = Stopwatch.StartNew();
-        for (var i = 0; i < 3; i++) handler.SendRequests("-----1");
-        Assert.True(clock.ElapsedMilliseconds < 300);
-
-        handler.SetFlowControl(2, 400);
-        clock.Restart();
-        for (var i = 0; i < 3; i++) handler.SendRequests("-----1");
-        Assert.True(clock.ElapsedMilliseconds >= 390);
     }
 
     [Fact]
