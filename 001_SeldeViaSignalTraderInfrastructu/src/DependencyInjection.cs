@@ -10,7 +10,6 @@ using Serilog.Formatting.Display;
 using Serilog.Sinks.WPF;
 using System;
 using System.IO;
-using System.Text;
 
 namespace SeldeVia.SignalTrader.Infrastructure
 {
@@ -18,8 +17,6 @@ namespace SeldeVia.SignalTrader.Infrastructure
     {
         public static IServiceCollection AddInfrastructure(this IServiceCollection services)
         {
-            // FileHelper.ReadLines 以 code page 950 讀取訊號檔
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             services.AddLogging();
             services.AddPersistence();
             services.AddSingleton<FileMonitorService>();

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -26,7 +25,7 @@ public sealed class InfrastructureTests : IDisposable
             .BuildServiceProvider();
 
     private void Append(string file, params string[] lines) =>
-        File.AppendAllText(Path.Combine(_signalDirectory, file), string.Concat(lines.Select(l => l + "\r\n")), Encoding.GetEncoding(950));
+        File.AppendAllText(Path.Combine(_signalDirectory, file), string.Concat(lines.Select(l => l + "\r\n")));
 
     public void Dispose()
     {
@@ -86,23 +85,25 @@ public sealed class InfrastructureTests : IDisposable
     }
 
     [Fact]
-    public async Task EventWatcherWithoutRememberLastLineTakesTheLastLine()
+    public async Task EventWatcherRememberingTheLastLineSkipsPresentLinesAndRaisesEachNewLineOnce()
     {
-        Provider().Dispose(); // AddInfrastructure registers code page 950, which the watcher reads with
         var signals = new ConcurrentQueue<MultiChartsSignalRawData>();
         using var watcher = new FileWatcherBuilder<MultiChartsSignalRawData>()
             .BasedOn(FileWatcherTriggerMode.Event)
             .WatchingTo(_signalDirectory)
             .WithFilter("*.txt")
+            .HasBehaviors(FileWatcherBehavior.RememberLastLine)
             .ParseAs(parser => parser.WithMapper(new SignalRawDataMapper()))
             .NotifyTo((_, e) => signals.Enqueue(e.Data))
             .Build();
+        Append("MXF_Swing.txt", "2026/12/18 09:00:00,MXF,1,23000");
         watcher.Start();
 
-        Append("MXF_Swing.txt", "2026/12/18 09:00:00,MXF,1,23000", "2026/12/18 09:01:00,MXF,2,23001");
+        Append("MXF_Swing.txt", "2026/12/18 09:01:00,MXF,2,23001", "2026/12/18 09:02:00,MXF,0,23002");
 
-        await StandIn.EventuallyAsync(() => !signals.IsEmpty);
-        Assert.All(signals, s => Assert.Equal(2, s.Position));
+        await StandIn.EventuallyAsync(() => signals.Count >= 2);
+        await Task.Delay(300);
+        Assert.Equal([2, 0], signals.Select(s => s.Position));
     }
 
     [Fact]

@@ -8,6 +8,12 @@ namespace SeldeVia.SignalTrader.Infrastructure.IO
 {
     public static class FileHelper
     {
+        // ReadLines 以 code page 950 讀取訊號檔
+        static FileHelper()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public static List<string> ReadLines(string path)
         {
             var lines = new List<string>();
