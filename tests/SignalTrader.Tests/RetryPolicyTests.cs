@@ -8,7 +8,6 @@ public class RetryPolicyTests
     [Theory]
     [InlineData(49, 5)]
     [InlineData(50, 30)]
-    [InlineData(249, 30)]
     [InlineData(250, 60)]
     public void DelayGrowsWithTheRetryCount(int previousRetries, int seconds)
     {

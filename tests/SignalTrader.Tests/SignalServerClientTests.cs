@@ -83,6 +83,7 @@ public class SignalServerClientTests
         await client.CheckVersionAsync(new Version(1, 1, 9, 7));
 
         var (valid, text) = await answer.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
         Assert.False(valid);
         Assert.StartsWith("Version 1.1.9 ", text);
     }
@@ -98,6 +99,7 @@ public class SignalServerClientTests
         await client.GetSubscriptionsAsync();
 
         var (subscriptions, strategies) = await received.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
         Assert.Equal([1, 2], subscriptions.Select(s => s.StrategyId));
         Assert.Equal(["TXF_Trend", "MXF_Swing"], strategies.Select(s => s.Name));
     }
@@ -114,6 +116,7 @@ public class SignalServerClientTests
         await client.GetTransactionsAsync(1);
 
         var (strategyId, transactions) = await received.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
         Assert.Equal(1, strategyId);
         Assert.Equal(("TXFL6", 2, "B", 23000m), transactions.Select(t => (t.Symbol, t.Qty, t.Bs, t.Price)).Single());
     }
@@ -130,7 +133,9 @@ public class SignalServerClientTests
 
         await client.GetPositionDetailsAsync(1);
 
-        var detail = Assert.Single(await received.Task.WaitAsync(StandIn.Timeout));
+        var details = await received.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
+        var detail = Assert.Single(details);
         Assert.Equal(("TXFL6", 3, 101m, 6m), (detail.Symbol, detail.Qty, detail.AveragePrice, detail.Pnl));
     }
 
@@ -152,6 +157,7 @@ public class SignalServerClientTests
         await client.GetPositionChangeLogAsync(1);
 
         await second.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
         Assert.Equal(logs[0].Id, logs[1].PreviousLogId);
         Assert.Equal((2, -1), (logs[1].PreviousPosition, logs[1].CurrentPosition));
     }
@@ -167,6 +173,7 @@ public class SignalServerClientTests
         await PublishAsync(server, "S", 1, 23010m);
 
         var signal = await received.Task.WaitAsync(StandIn.Timeout);
+        await client.DisconnectAsync();
         Assert.Equal((1, "TXFL6", 1, "S", 23010m), (signal.StrategyId, signal.Symbol, signal.Qty, signal.Bs, signal.Price));
     }
 }
