@@ -130,7 +130,7 @@ public sealed class SorClient : IDisposable
 
     [DllImport("SorApi.dll", EntryPoint = "CSorClient_SendSorRequest")]
     [return: MarshalAs(UnmanagedType.I1)]
-    static extern bool SendSorRequest(
+    internal static extern bool SendSorRequest(
         ref CSorClient cli,
         uint msgCode,
         [MarshalAs(UnmanagedType.LPStr)] string reqCtx,

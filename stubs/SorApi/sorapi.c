@@ -172,6 +172,13 @@ static Price *find_price(const char *symbol)
     return NULL;
 }
 
+static User *find_user(const char *id)
+{
+    for (int i = 0; i < store.nusers; i++)
+        if (!strcmp(store.users[i].id, id)) return &store.users[i];
+    return NULL;
+}
+
 static Account *find_account(User *u, const char *ivac)
 {
     for (int i = 0; ivac && i < u->nacc; i++)
@@ -372,9 +379,7 @@ static void run_connect(Client *c, Job *j)
     c->state = STATE_CONNECTING;
     pthread_mutex_lock(&store.lock);
     load_store();
-    User *u = NULL;
-    for (int i = 0; i < store.nusers && !u; i++)
-        if (!strcmp(store.users[i].id, j->b)) u = &store.users[i];
+    User *u = find_user(j->b);
     if (strcmp(j->a, store.server)) error = "Connect fail (10061): the target machine actively refused it.";
     else if (!u) error = "SignOn fail (20003): unknown user.";
     else if (strcmp(u->password, j->c)) error = "SignOn fail (20004): wrong password.";
@@ -423,9 +428,7 @@ static void run(Client *c, Job *j)
         const char *answer = "Password changed.";
         pthread_mutex_lock(&store.lock);
         load_store();
-        User *u = NULL;
-        for (int i = 0; i < store.nusers && !u; i++)
-            if (!strcmp(store.users[i].id, j->a)) u = &store.users[i];
+        User *u = find_user(j->a);
         if (!u) answer = "ChgPass fail (20003): unknown user.";
         else if (strcmp(u->password, j->b)) answer = "ChgPass fail (20004): wrong password.";
         else snprintf(u->password, sizeof u->password, "%s", j->c);

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 
 namespace SeldeVia.Sinopac.Api.Sor.Models;
 
@@ -18,11 +17,6 @@ public sealed class SorFlowControlHandler
     private CSorClient _client;
     private uint _rate;
     private uint _milliseconds;
-
-    [DllImport("SorApi.dll")]
-    [return: MarshalAs(UnmanagedType.I1)]
-    static extern bool CSorClient_SendSorRequest(ref CSorClient cli, uint msgCode,
-        [MarshalAs(UnmanagedType.LPStr)] string reqCtx, uint reqLen);
 
     public SorFlowControlHandler(CSorClient client)
     {
@@ -56,6 +50,6 @@ public sealed class SorFlowControlHandler
                 _sentAt.Enqueue(Stopwatch.GetTimestamp());
             }
         }
-        return CSorClient_SendSorRequest(ref _client, OrderMessageCode, requests, (uint)requests.Length);
+        return SorClient.SendSorRequest(ref _client, OrderMessageCode, requests, (uint)requests.Length);
     }
 }
