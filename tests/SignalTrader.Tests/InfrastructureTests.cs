@@ -145,6 +145,8 @@ public sealed class InfrastructureTests : IDisposable
 
         Assert.Equal(new UserSetting(_signalDirectory, "demo-token", "trader01"), settings.Get());
         Assert.Equal(new UserCredentials("A123456789", "secret"), credentials.Get());
+        using var reader = new StreamReader(store.OpenFile("credentials.txt", FileMode.Open));
+        Assert.DoesNotContain("secret", reader.ReadToEnd());
     }
 
     [Fact]

@@ -56,6 +56,7 @@ namespace SeldeVia.SignalTrader.Infrastructure.IO
         {
             Stop();
             _fileSystemWatcher.Changed -= OnFileChanged;
+            _fileSystemWatcher.Dispose();
             _parser = null;
         }
     }
