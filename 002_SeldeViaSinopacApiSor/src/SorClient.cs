@@ -8,6 +8,7 @@
  * disconnect clears accounts, orders and tables, so they are rebuilt on the next sign-in.
  */
 using System.Collections.Immutable;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using SeldeVia.Sinopac.Api.Sor.Messages;
@@ -166,7 +167,7 @@ public sealed class SorClient : IDisposable
         _delegates.OnSorChangePasswordResult = HandleSorChangePasswordResultEvent;
         _delegates.OnSorRequestAckCallback = HandleSorRequestAckEvent;
         _delegates.OnSorReport = HandleSorReportEvent;
-        _delegates.OnSorClientDeletedDelegate = null;
+        _delegates.OnSorClientDeletedDelegate = HandleSorClientDeletedEvent;
         
         CSorClient = isEventOnMessageLoop
             ? CreateCSorClientOnMessageLoop(ref _delegates, nint.Zero)
@@ -286,7 +287,7 @@ public sealed class SorClient : IDisposable
             args[reqTable.Fields.IndexOf("Qty")] = quantity.ToString();
             args[reqTable.Fields.IndexOf("PriType")] = orderType.Abbreviation();
             args[reqTable.Fields.IndexOf("TIF")] = timeInForce.Abbreviation();
-            args[reqTable.Fields.IndexOf("Price")] = price.ToString();
+            args[reqTable.Fields.IndexOf("Price")] = price.ToString(CultureInfo.InvariantCulture);
             args[reqTable.Fields.IndexOf("PosEff")] = positionType.Abbreviation();
         }
 
@@ -367,7 +368,7 @@ public sealed class SorClient : IDisposable
             args[reqTable.Fields.IndexOf("Qty")] = quantity.ToString();
             args[reqTable.Fields.IndexOf("PriType")] = orderType.Abbreviation();
             args[reqTable.Fields.IndexOf("TIF")] = timeInForce.Abbreviation();
-            args[reqTable.Fields.IndexOf("Price")] = price.ToString();
+            args[reqTable.Fields.IndexOf("Price")] = price.ToString(CultureInfo.InvariantCulture);
             args[reqTable.Fields.IndexOf("PosEff")] = positionType.Abbreviation();
         }
 
@@ -517,12 +518,12 @@ public sealed class SorClient : IDisposable
             return;
         }
 
-        // Known substrings map to their Errors entry. Anything else gets code -1 and the raw text
-        // behind a prefix.
+        // Known substrings map to their Errors entry. Anything else but "OnConnect", which tells of a
+        // reached server, gets code -1 and the raw text behind a prefix.
         var (errCode, message) = ResolveErrorMessage(errorMessage);
         if (errCode >= 0)
             Error?.Invoke(errCode, message);
-        else
+        else if (errorMessage != "OnConnect")
             Error?.Invoke(errCode, "未定義的錯誤訊息: " + errorMessage);
 
         // Raised with the raw text for every non-empty message that is not a disconnect.
@@ -597,7 +598,7 @@ public sealed class SorClient : IDisposable
                 table.Fields.IndexOf("ErrMsg") != uint.MaxValue)
             {
                 var errorMessage = table.RetrieveValue(0, 0);
-                sb.AppendFormat("  作業失敗! " + errorMessage);
+                sb.Append("  作業失敗! " + errorMessage);
                 Error?.Invoke(0, "作業失敗! " + errorMessage);
                 break;
             }
@@ -702,13 +703,14 @@ public sealed class SorClient : IDisposable
     private void HandleSorReportEvent(ref CSorClient sender, nint userData, string result)
     {
         // The result holds pairs of lines: a header that names tables, then the data row. Each
-        // pass reads both lines, so p advances twice per pass.
+        // pass reads both lines, so p advances twice per pass; a last line without its pair, such as
+        // the empty one after a final newline, is skipped.
         var guiRows = result.Split('\n');
         var guiRowCount = guiRows.Length;
         // The current order is carried across pairs, so a following deal-detail pair can attach to
         // it.
         SorOrder? pGUI_STOCKS_ORD = null;
-        for (int p = 0; p < guiRowCount; p++)
+        for (int p = 0; p + 1 < guiRowCount; p++)
         {
             // Header fields are split on the 0x01 character. The first names the order table, and
             // the second, if present, names the report table.

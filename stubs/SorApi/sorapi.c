@@ -253,7 +253,7 @@ static const char *param(char **fields, int n, const char *key)
 
 static void append_report(User *u, const char *text)
 {
-    char *all = u->reports ? dupf("%s\n%s", u->reports, text) : strdup(text);
+    char *all = u->reports ? dupf("%s%s", u->reports, text) : strdup(text);
     free(u->reports);
     u->reports = all;
 }
@@ -283,13 +283,13 @@ static char *new_order(User *u, const char *request, char **f, int n)
 
 #define F(i) (n > (i) ? f[i] : "")
     char *text = dupf("TwfOrd\n%ld\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s\001%s"
-                      "\nTwfOrd\001TwfNew\n%ld\001F%05ld\001%s\001%s\001%.2f\001%s\001%ld\001%d\001%d\001%s\001%s",
+                      "\nTwfOrd\001TwfNew\n%ld\001F%05ld\001%s\001%s\001%.2f\001%s\001%ld\001%d\001%d\001%s\001%s\n",
                       rid, u->id, F(0), F(1), F(2), F(3), F(4), F(7), F(6), F(8), F(5), F(9),
                       rid, rid, F(7), F(6), price, F(9), *message ? 0 : qty, 0,
                       *message ? ORDER_REJECTED : ORDER_ACCEPTED, hhmmss, message);
     if (!*message) {
         fill(a, f[4], !strcmp(f[3], "S") ? -qty : qty, price, pr->point_value);
-        char *deal = dupf("%s\nTwfOrd\001TwfDeal\n%ld\001%ld\001%.2f\001%ld\001%.2f\001%.2f\0010\001%d\001%s\n\n%ld\001%.2f\001%s",
+        char *deal = dupf("%sTwfOrd\001TwfDeal\n%ld\001%ld\001%.2f\001%ld\001%.2f\001%.2f\0010\001%d\001%s\n\n%ld\001%.2f\001%s\n",
                           text, rid, qty, price, qty, qty * price, qty * price, ORDER_FILLED, hhmmss, qty, price, hhmmss);
         free(text);
         text = deal;
@@ -380,12 +380,15 @@ static void run_connect(Client *c, Job *j)
     pthread_mutex_lock(&store.lock);
     load_store();
     User *u = find_user(j->b);
-    if (strcmp(j->a, store.server)) error = "Connect fail (10061): the target machine actively refused it.";
+    int reached = !strcmp(j->a, store.server);
+    if (!reached) error = "Connect fail (10061): the target machine actively refused it.";
     else if (!u) error = "SignOn fail (20003): unknown user.";
     else if (strcmp(u->password, j->c)) error = "SignOn fail (20004): wrong password.";
     else if (u->session && u->session != c) error = "SignOn fail: Dup signon.";
     else { u->session = c; c->user = u; c->sign_in = sign_in_result(u); c->state = STATE_CONNECTED; }
     pthread_mutex_unlock(&store.lock);
+    /* Reaching the server is reported as "OnConnect" before the sign-on's outcome. */
+    if (reached) c->cb.connection(&c->self, c->user_data, "OnConnect");
     if (error) {
         c->state = STATE_DISCONNECTED;
         c->cb.connection(&c->self, c->user_data, error);

@@ -10,11 +10,13 @@ namespace SignalTrader.Tests;
 public class SorClientTests
 {
     private const string Address = "127.0.0.1:7500";
+    /// <summary>The stand-in calls back on the client's own thread, where a test that goes on could delete the client.</summary>
+    private const TaskCreationOptions Async = TaskCreationOptions.RunContinuationsAsynchronously;
 
     private static async Task<SorClient> SignInAsync(string user, string password, SorClient? client = null)
     {
         client ??= new SorClient();
-        var connected = new TaskCompletionSource();
+        var connected = new TaskCompletionSource(Async);
         client.OnConnected += _ => connected.TrySetResult();
         client.Connect(Address, "FUT", user, password);
         await connected.Task.WaitAsync(StandIn.Timeout);
@@ -24,7 +26,7 @@ public class SorClientTests
     /// <summary>The fill of the order of that side and symbol; the sign-in's replay brings earlier orders too.</summary>
     private static TaskCompletionSource<OrderMessage> NextFill(SorClient client, string side, string symbol)
     {
-        var filled = new TaskCompletionSource<OrderMessage>();
+        var filled = new TaskCompletionSource<OrderMessage>(Async);
         client.OrderMessageReceived += (_, message) =>
         {
             if ((message.OrderStatus, message.Side, message.Symbol) == (2, side, symbol)) filled.TrySetResult(message);
@@ -44,8 +46,11 @@ public class SorClientTests
 
         using var second = new SorClient();
         var replayed = NextFill(second, "B", "MXFL6");
+        var errors = new ConcurrentQueue<int>();
+        second.Error = (code, _) => errors.Enqueue(code);
         await SignInAsync("A123456789", "sor1234", second);
 
+        Assert.Empty(errors);
         Assert.Equal("F002000-9801234", Assert.Single(second.GetAccounts()).ToString());
         await replayed.Task.WaitAsync(StandIn.Timeout);
     }
@@ -57,22 +62,22 @@ public class SorClientTests
     public async Task RefusedSignInReachesErrorAndOnConnection(string address, string user, string password, int code)
     {
         using var client = new SorClient();
-        var error = new TaskCompletionSource<int>();
-        var raw = new TaskCompletionSource<string>();
+        var error = new TaskCompletionSource<int>(Async);
+        var raw = new ConcurrentQueue<string>();
         client.Error = (errorCode, _) => error.TrySetResult(errorCode);
-        client.OnConnection = (_, message) => raw.TrySetResult(message);
+        client.OnConnection = (_, message) => raw.Enqueue(message);
 
         client.Connect(address, "FUT", user, password);
 
         Assert.Equal(code, await error.Task.WaitAsync(StandIn.Timeout));
-        Assert.Contains(code.ToString(), await raw.Task.WaitAsync(StandIn.Timeout));
+        await StandIn.EventuallyAsync(() => raw.Any(message => message.Contains(code.ToString())));
     }
 
     [Fact]
     public async Task DisconnectRaisesDisconnectedAndClearsAccounts()
     {
         using var client = await SignInAsync("A123456789", "sor1234");
-        var disconnected = new TaskCompletionSource();
+        var disconnected = new TaskCompletionSource(Async);
         client.Disconnected = () => disconnected.TrySetResult();
 
         client.Disconnect();
@@ -104,7 +109,7 @@ public class SorClientTests
         using var client = await SignInAsync("A123456789", "sor1234");
         var account = client.GetAccounts()[0];
         var acks = new ConcurrentQueue<uint>();
-        var report = new TaskCompletionSource<string>();
+        var report = new TaskCompletionSource<string>(Async);
         client.OnRequestAck = (_, code, _) => acks.Enqueue(code);
         client.OnReport = (_, text) => report.TrySetResult(text);
 
@@ -148,7 +153,7 @@ public class SorClientTests
         Assert.Equal("", (await filled.Task.WaitAsync(StandIn.Timeout)).LastMessage);
 
         using var noCertificate = await SignInAsync("C323456789", "sor3234");
-        var error = new TaskCompletionSource<(int, string)>();
+        var error = new TaskCompletionSource<(int, string)>(Async);
         var acks = 0;
         noCertificate.Error = (code, text) => error.TrySetResult((code, text));
         noCertificate.OnRequestAck = (_, code, _) => { if (code == SorFlowControlHandler.OrderMessageCode) Interlocked.Increment(ref acks); };
@@ -169,10 +174,10 @@ public class SorClientTests
         var filled = NextFill(client, "B", "TXFL6");
         client.PlaceOrderDomestic(account, SorOrderSide.Buy, "TXFL6", 2, SorOrderType.Limit, SorTimeInForce.Rod, 22900m);
         await filled.Task.WaitAsync(StandIn.Timeout);
-        var balance = new TaskCompletionSource<DomesticBalanceMessage>();
-        var oversea = new TaskCompletionSource<OverseaBalanceMessage>();
-        var position = new TaskCompletionSource<DomesticPositionMessage>();
-        var error = new TaskCompletionSource<string>();
+        var balance = new TaskCompletionSource<DomesticBalanceMessage>(Async);
+        var oversea = new TaskCompletionSource<OverseaBalanceMessage>(Async);
+        var position = new TaskCompletionSource<DomesticPositionMessage>(Async);
+        var error = new TaskCompletionSource<string>(Async);
         client.DomesticBalanceMessageReceived += (_, m) => balance.TrySetResult(m);
         client.OverseaBalanceMessageReceived += (_, m) => oversea.TrySetResult(m);
         client.DomesticPositionMessageReceived += (_, m) => position.TrySetResult(m);
@@ -197,7 +202,7 @@ public class SorClientTests
     {
         var first = await SignInAsync("A123456789", "sor1234");
         using var second = new SorClient();
-        var refused = new TaskCompletionSource<int>();
+        var refused = new TaskCompletionSource<int>(Async);
         second.Error = (code, _) => refused.TrySetResult(code);
         second.Connect(Address, "FUT", "A123456789", "sor1234");
         Assert.Equal(SorClient.Errors.DuplicateSignIn.Code, await refused.Task.WaitAsync(StandIn.Timeout));
@@ -229,6 +234,7 @@ public class SorClientTests
 
         Assert.Equal((new DateOnly(2026, 12, 18), new TimeOnly(9, 30, 5), new TimeOnly(13, 45, 0)), (message.QuoteDate, message.QueryTime, message.QuoteTime));
         Assert.Throws<JsonReaderException>(() => JsonConvert.DeserializeObject<DomesticBalanceMessage>("""{"ODATE":"2026121"}"""));
+        Assert.Throws<JsonReaderException>(() => JsonConvert.DeserializeObject<DomesticBalanceMessage>("""{"ODATE":"20261318"}"""));
         Assert.Throws<FormatException>(() => JsonConvert.DeserializeObject<DomesticBalanceMessage>("""{"TIME":"93005"}"""));
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Reads JSON string dates in eight-digit yyyyMMdd form into DateOnly and writes DateOnly back in
  * the same form. Any other token, including JSON null, raises JsonReaderException naming the token
- * type.
+ * type; a string that is not such a date raises it naming the value.
  */
 using System;
 using System.Globalization;
@@ -17,13 +17,14 @@ public sealed class DateStringToDateOnlyConverter : JsonConverter<DateOnly>
         {
             string dateString = reader.Value.ToString();
 
-            // Only the length is checked here; a seven- or nine-character string throws, with the
-            // value included in the message.
+            // A string of another length, or of eight characters that are no date in this pattern,
+            // throws, with the value included in the message.
             if (!string.IsNullOrEmpty(dateString) && dateString.Length == 8) // Check for the expected format "yyyyMMdd"
             {
                 // The invariant culture fixes how the digits are read, whatever the machine's
                 // regional settings are.
-                DateTime.TryParseExact(dateString, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date);
+                if (!DateTime.TryParseExact(dateString, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
+                    throw new JsonReaderException("Unexpected date string value. " + dateString);
                 return DateOnly.FromDateTime(date);
             }
             else
@@ -39,7 +40,7 @@ public sealed class DateStringToDateOnlyConverter : JsonConverter<DateOnly>
 
     public override void WriteJson(JsonWriter writer, DateOnly value, JsonSerializer serializer)
     {
-        string dateString = value.ToString("yyyyMMdd");
+        string dateString = value.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         writer.WriteValue(dateString);
     }
 }

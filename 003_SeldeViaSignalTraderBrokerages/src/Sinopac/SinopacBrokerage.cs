@@ -33,8 +33,11 @@ public sealed class SinopacBrokerage : BrokerageBase
 			RaiseInformation(this, $"{Option("UserId")} signed in, accounts: {string.Join(", ", _client.GetAccounts())}");
 			_connecting.TrySetResult();
 		};
-		_client.OnConnection = (_, _) =>
+		_client.OnConnection = (_, message) =>
 		{
+			// "OnConnect" only tells that the server was reached; the sign-on's outcome follows.
+			if (message == "OnConnect")
+				return;
 			ChangeStatus(ConnectionStatus.Disconnected);
 			_connecting.TrySetResult();
 		};
