@@ -88,7 +88,7 @@ public sealed class SignalServerClient
 
     public async Task DisconnectAsync()
     {
-        if (!IsConnected ||  _connection is null)
+        if (_connection is null)
         {
             return;
         }
@@ -113,7 +113,7 @@ public sealed class SignalServerClient
         string userId, CancellationToken cancellationToken = default)
     {
         var result = await SendRequestAsync<IEnumerable<Contracts.SubscriptionResponse>>(
-            $"/subscriptions?userId={userId}");
+            CreateRequest($"/subscriptions?userId={Uri.EscapeDataString(userId)}"), cancellationToken);
         
         return result ?? new List<Contracts.SubscriptionResponse>();
     }
