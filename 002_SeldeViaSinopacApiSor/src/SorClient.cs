@@ -27,6 +27,10 @@ public sealed class SorClient : IDisposable
     /// Passed to the account parser when the sign-in result is read.
     /// </summary>
     private const string CaDllName = "SinoPacSorApiCA.dll";
+    /// <summary>
+    /// The connection message that tells of a reached server; the sign-on's outcome follows it.
+    /// </summary>
+    public const string ServerReachedMessage = "OnConnect";
 
     #region Callback Delegates
 
@@ -518,12 +522,12 @@ public sealed class SorClient : IDisposable
             return;
         }
 
-        // Known substrings map to their Errors entry. Anything else but "OnConnect", which tells of a
-        // reached server, gets code -1 and the raw text behind a prefix.
+        // Known substrings map to their Errors entry. Anything else but ServerReachedMessage gets
+        // code -1 and the raw text behind a prefix.
         var (errCode, message) = ResolveErrorMessage(errorMessage);
         if (errCode >= 0)
             Error?.Invoke(errCode, message);
-        else if (errorMessage != "OnConnect")
+        else if (errorMessage != ServerReachedMessage)
             Error?.Invoke(errCode, "未定義的錯誤訊息: " + errorMessage);
 
         // Raised with the raw text for every non-empty message that is not a disconnect.

@@ -35,8 +35,7 @@ public sealed class SinopacBrokerage : BrokerageBase
 		};
 		_client.OnConnection = (_, message) =>
 		{
-			// "OnConnect" only tells that the server was reached; the sign-on's outcome follows.
-			if (message == "OnConnect")
+			if (message == SorClient.ServerReachedMessage)
 				return;
 			ChangeStatus(ConnectionStatus.Disconnected);
 			_connecting.TrySetResult();
