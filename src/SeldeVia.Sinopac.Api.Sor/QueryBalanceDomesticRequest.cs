@@ -5,7 +5,6 @@
  * this type's EqualityContract.
  */
 using System;
-using System.Text;
 using SeldeVia.Sinopac.Api.Sor.Models;
 
 namespace SeldeVia.Sinopac.Api.Sor;
@@ -33,46 +32,4 @@ public record QueryBalanceDomesticRequest : SorQueryRequest
         AddParameter("MCODE", currencyCode.ToString());
         return this;
     }
-
-    #region Internal
-    public override string? ToString()
-    {
-        StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.Append("QueryBalanceDomesticRequest");
-        stringBuilder.Append(" { ");
-        if (this.PrintMembers(stringBuilder))
-        {
-            stringBuilder.Append(' ');
-        }
-
-        stringBuilder.Append('}');
-        return stringBuilder.ToString();
-    }
-    protected override bool PrintMembers(StringBuilder builder)
-    {
-        bool result;
-        if (base.PrintMembers(builder))
-        {
-            result = true;
-        }
-        else
-        {
-            result = false;
-        }
-
-        return result;
-    }
-    public override int GetHashCode() =>
-        base.GetHashCode();
-    /// <summary>
-    /// Requests of other types never compare equal, because the base check also compares
-    /// EqualityContract.
-    /// </summary>
-    public virtual bool Equals(QueryBalanceDomesticRequest? other) =>
-        (object)this == other || base.Equals(other);
-    protected QueryBalanceDomesticRequest(QueryBalanceDomesticRequest original) : base(original)
-    {
-    }
-    protected override Type EqualityContract => typeof(QueryBalanceDomesticRequest);
-    #endregion
 }

@@ -5,7 +5,6 @@
  * EqualityContract swapped in.
  */
 using System;
-using System.Text;
 using SeldeVia.Sinopac.Api.Sor.Models;
 
 namespace SeldeVia.Sinopac.Api.Sor;
@@ -32,46 +31,4 @@ public record QueryBalanceOverseaRequest : SorQueryRequest
         AddParameter("CURRENCY", currency.ToString());
         return this;
     }
-
-    #region Internal
-    public override string? ToString()
-    {
-        StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.Append("QueryBalanceOverseaRequest");
-        stringBuilder.Append(" { ");
-        if (this.PrintMembers(stringBuilder))
-        {
-            stringBuilder.Append(' ');
-        }
-
-        stringBuilder.Append('}');
-        return stringBuilder.ToString();
-    }
-    protected override bool PrintMembers(StringBuilder builder)
-    {
-        bool result;
-        if (base.PrintMembers(builder))
-        {
-            result = true;
-        }
-        else
-        {
-            result = false;
-        }
-
-        return result;
-    }
-    public override int GetHashCode() =>
-        base.GetHashCode();
-    /// <summary>
-    /// The reference check returns early; otherwise the base compares type, task code, sequence
-    /// number object and dictionary reference.
-    /// </summary>
-    public virtual bool Equals(QueryBalanceOverseaRequest? other) =>
-        (object)this == other || base.Equals(other);
-    protected QueryBalanceOverseaRequest(QueryBalanceOverseaRequest original) : base(original)
-    {
-    }
-    protected override Type EqualityContract => typeof(QueryBalanceOverseaRequest);
-    #endregion
 }

@@ -4,7 +4,6 @@
  * the base equality and hashing and prints its own type name.
  */
 using System;
-using System.Text;
 using SeldeVia.Sinopac.Api.Sor.Models;
 
 namespace SeldeVia.Sinopac.Api.Sor;
@@ -31,45 +30,4 @@ public sealed record QueryPositionDomesticRequest : SorQueryRequest
         AddParameter("QSUM", isSummary ? "Y" : "N");
         return this;
     }
-
-    #region Internal
-    public override string? ToString()
-    {
-        StringBuilder stringBuilder = new StringBuilder();
-        stringBuilder.Append("QueryPositionDomesticRequest");
-        stringBuilder.Append(" { ");
-        if (this.PrintMembers(stringBuilder))
-        {
-            stringBuilder.Append(' ');
-        }
-
-        stringBuilder.Append('}');
-        return stringBuilder.ToString();
-    }
-    protected override bool PrintMembers(StringBuilder builder)
-    {
-        bool result;
-        if (base.PrintMembers(builder))
-        {
-            result = true;
-        }
-        else
-        {
-            result = false;
-        }
-
-        return result;
-    }
-    public override int GetHashCode() =>
-        base.GetHashCode();
-    public bool Equals(QueryPositionDomesticRequest? other) =>
-        (object)this == other || base.Equals(other);
-    /// <summary>
-    /// Private because the record is sealed and serves only with-expressions; the new record shares
-    /// the parameter dictionary.
-    /// </summary>
-    private QueryPositionDomesticRequest(QueryPositionDomesticRequest original) : base(original)
-    {
-    }
-    #endregion
 }
