@@ -334,8 +334,7 @@ public sealed class SorClient : IDisposable
             }
             else if (newCommandId - preCommandId >= 1)
             {
-                var range = (preCommandId += 1);
-                Console.WriteLine("送出Request {0} - {1}", range, newCommandId);
+                Console.WriteLine("送出Request {0} - {1}", preCommandId + 1, newCommandId);
             }
         }
         else
@@ -408,8 +407,7 @@ public sealed class SorClient : IDisposable
             }
             else if (newCommandId - preCommandId >= 1)
             {
-                var range = (preCommandId += 1);
-                Console.WriteLine("送出Request {0} - {1}", range, newCommandId);
+                Console.WriteLine("送出Request {0} - {1}", preCommandId + 1, newCommandId);
             }
         }
         else
@@ -660,7 +658,7 @@ public sealed class SorClient : IDisposable
             }
         }
 
-        Console.WriteLine($"{sb}");
+        Console.WriteLine(sb);
     }
 
     /// <summary>
@@ -709,50 +707,50 @@ public sealed class SorClient : IDisposable
         // The result holds pairs of lines: a header that names tables, then the data row. Each
         // pass reads both lines, so p advances twice per pass; a last line without its pair, such as
         // the empty one after a final newline, is skipped.
-        var guiRows = result.Split('\n');
-        var guiRowCount = guiRows.Length;
+        var reportLines = result.Split('\n');
+        var reportLineCount = reportLines.Length;
         // The current order is carried across pairs, so a following deal-detail pair can attach to
         // it.
-        SorOrder? pGUI_STOCKS_ORD = null;
-        for (int p = 0; p + 1 < guiRowCount; p++)
+        SorOrder? currentOrder = null;
+        for (int p = 0; p + 1 < reportLineCount; p++)
         {
             // Header fields are split on the 0x01 character. The first names the order table, and
             // the second, if present, names the report table.
-            var guiFields = guiRows[p++].Split('\x1');
-            var rowFields = guiRows[p].Split('\x1');
+            var headerFields = reportLines[p++].Split('\x1');
+            var rowFields = reportLines[p].Split('\x1');
             
-            var ordTable = _tableManager.GetOrderTable(guiFields[0]);
+            var ordTable = _tableManager.GetOrderTable(headerFields[0]);
             if (ordTable == null)
             {
                 // An empty order-table name right after a known order adds a deal detail to that
                 // order. Any other unknown name resets the current order, so detail lines after it
                 // are skipped.
-                if (guiFields[0].Length == 0 && pGUI_STOCKS_ORD != null)
+                if (headerFields[0].Length == 0 && currentOrder != null)
                 {
                     // Sorpage
-                    pGUI_STOCKS_ORD.AddDealDetail(rowFields);
+                    currentOrder.AddDealDetail(rowFields);
                     continue;
                 }
 
-                pGUI_STOCKS_ORD = null;
+                currentOrder = null;
                 continue;
             }
 
             // A header with only an order table creates an order from the row when an original SOR
             // record id is found. No event is raised for it.
-            if (guiFields.Length <= 1)
+            if (headerFields.Length <= 1)
             {
                 var orderSorRid = ordTable.GetOrgSorRID(rowFields);
                 if (orderSorRid != null)
                 {
-                    pGUI_STOCKS_ORD = _orders.AddSorOrd(ordTable, orderSorRid, rowFields, _accounts);
+                    currentOrder = _orders.AddSorOrd(ordTable, orderSorRid, rowFields, _accounts);
                 }
 
                 continue;
             }
 
             // Unknown report tables and rows without an original SOR record id are skipped.
-            var repTable = _tableManager.RptTable(guiFields[1]);
+            var repTable = _tableManager.RptTable(headerFields[1]);
             if (repTable == null)
             {
                 continue;
@@ -766,56 +764,56 @@ public sealed class SorClient : IDisposable
 
             // A report for an order not yet seen creates an empty order under that id, so its
             // fields come only from the report.
-            pGUI_STOCKS_ORD = _orders.SorOrdAtKey(reportSorRid);
-            if (pGUI_STOCKS_ORD == null)
+            currentOrder = _orders.SorOrdAtKey(reportSorRid);
+            if (currentOrder == null)
             {
-                pGUI_STOCKS_ORD = _orders.AddSorOrd(ordTable, reportSorRid);
+                currentOrder = _orders.AddSorOrd(ordTable, reportSorRid);
             }
 
             // Report fields are applied before the message is built, so the message carries the
             // merged state of the order.
-            pGUI_STOCKS_ORD.SetReportFields(repTable, rowFields, _accounts);
+            currentOrder.SetReportFields(repTable, rowFields, _accounts);
             // OrderSt must hold an integer, because int.Parse throws otherwise.
-            var guiOrderMessage = new OrderMessage
+            var orderMessage = new OrderMessage
             {
-                OriginalSorRID = pGUI_STOCKS_ORD["OrgSorRID"],
-                OriginalClientOrderId = pGUI_STOCKS_ORD["OrgClOrdID"],
-                OrgSesName = pGUI_STOCKS_ORD["OrgSesName"],
-                OrgFromUID = pGUI_STOCKS_ORD["OrgFromUID"],
-                OrgUser = pGUI_STOCKS_ORD["OrgUser"],
-                OrgSrc = pGUI_STOCKS_ORD["OrgSrc"],
-                OrgUsrDef = pGUI_STOCKS_ORD["OrgUsrDef"],
-                OrgSalesNo = pGUI_STOCKS_ORD["OrgSalesNo"],
-                BrkNo = pGUI_STOCKS_ORD["BrkNo"],
-                IvacNo = pGUI_STOCKS_ORD["IvacNo"],
-                SubacNo = pGUI_STOCKS_ORD["SubacNo"],
-                Side = pGUI_STOCKS_ORD["Side"],
-                Symbol = pGUI_STOCKS_ORD["Symbol"],
-                OrdNo = pGUI_STOCKS_ORD["OrdNo"],
-                OrgTIF = pGUI_STOCKS_ORD["OrgTIF"],
-                TIF = pGUI_STOCKS_ORD["TIF"],
-                OrgPriType = pGUI_STOCKS_ORD["OrgPriType"],
-                PriType = pGUI_STOCKS_ORD["PriType"],
-                OrgPri = pGUI_STOCKS_ORD["OrgPri"],
-                Pri = pGUI_STOCKS_ORD["Pri"],
-                OrgQty = pGUI_STOCKS_ORD["OrgQty"],
-                DealQty = pGUI_STOCKS_ORD["DealQty"],
-                DealPri = pGUI_STOCKS_ORD["DealPri"],
-                OrgPosEff = pGUI_STOCKS_ORD["OrgPosEff"],
-                PosEff = pGUI_STOCKS_ORD["PosEff"],
-                LeavesQty = pGUI_STOCKS_ORD["LeavesQty"],
-                CumQty = pGUI_STOCKS_ORD["CumQty"],
-                CumAmt = pGUI_STOCKS_ORD["CumAmt"],
-                CumAmtLeg1 = pGUI_STOCKS_ORD["CumAmtLeg1"],
-                CumAmtLeg2 = pGUI_STOCKS_ORD["CumAmtLeg2"],
-                TrxHHMMSSsss = pGUI_STOCKS_ORD["TrxHHMMSSsss"],
-                LastDealHHMMSSsss = pGUI_STOCKS_ORD["LastDealHHMMSSsss"],
-                OrderStatus = int.Parse(pGUI_STOCKS_ORD["OrderSt"]),
-                LastMessage = pGUI_STOCKS_ORD["LastMessage"]
+                OriginalSorRID = currentOrder["OrgSorRID"],
+                OriginalClientOrderId = currentOrder["OrgClOrdID"],
+                OrgSesName = currentOrder["OrgSesName"],
+                OrgFromUID = currentOrder["OrgFromUID"],
+                OrgUser = currentOrder["OrgUser"],
+                OrgSrc = currentOrder["OrgSrc"],
+                OrgUsrDef = currentOrder["OrgUsrDef"],
+                OrgSalesNo = currentOrder["OrgSalesNo"],
+                BrkNo = currentOrder["BrkNo"],
+                IvacNo = currentOrder["IvacNo"],
+                SubacNo = currentOrder["SubacNo"],
+                Side = currentOrder["Side"],
+                Symbol = currentOrder["Symbol"],
+                OrdNo = currentOrder["OrdNo"],
+                OrgTIF = currentOrder["OrgTIF"],
+                TIF = currentOrder["TIF"],
+                OrgPriType = currentOrder["OrgPriType"],
+                PriType = currentOrder["PriType"],
+                OrgPri = currentOrder["OrgPri"],
+                Pri = currentOrder["Pri"],
+                OrgQty = currentOrder["OrgQty"],
+                DealQty = currentOrder["DealQty"],
+                DealPri = currentOrder["DealPri"],
+                OrgPosEff = currentOrder["OrgPosEff"],
+                PosEff = currentOrder["PosEff"],
+                LeavesQty = currentOrder["LeavesQty"],
+                CumQty = currentOrder["CumQty"],
+                CumAmt = currentOrder["CumAmt"],
+                CumAmtLeg1 = currentOrder["CumAmtLeg1"],
+                CumAmtLeg2 = currentOrder["CumAmtLeg2"],
+                TrxHHMMSSsss = currentOrder["TrxHHMMSSsss"],
+                LastDealHHMMSSsss = currentOrder["LastDealHHMMSSsss"],
+                OrderStatus = int.Parse(currentOrder["OrderSt"]),
+                LastMessage = currentOrder["LastMessage"]
             };
 
             // Raised once for each report pair that reaches this point.
-            OrderMessageReceived?.Invoke(this, guiOrderMessage);
+            OrderMessageReceived?.Invoke(this, orderMessage);
         }
 
         OnReport?.Invoke(this, result);
