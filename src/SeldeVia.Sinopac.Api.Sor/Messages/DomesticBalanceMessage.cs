@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 namespace SeldeVia.Sinopac.Api.Sor.Messages;
 
 /// <summary>
-/// Message sent by the register server in response to a <see cref="Messages.ParameterMessage"/>. Contains
+/// Message sent by the SOR server in response to a <see cref="QueryBalanceDomesticRequest"/>. Contains
 /// information about the authenticated user's domestic positions and equity.
 /// </summary>
 public sealed record DomesticBalanceMessage

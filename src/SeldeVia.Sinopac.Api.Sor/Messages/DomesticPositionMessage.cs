@@ -4,8 +4,8 @@ using Newtonsoft.Json;
 namespace SeldeVia.Sinopac.Api.Sor.Messages;
 
 /// <summary>
-/// Message sent by the register servers for each of the domestic positions being held by the authenticated user
-/// in response to a <see cref="Messages.ParameterMessage"/>.
+/// Message sent by the SOR server for each of the domestic positions being held by the authenticated user
+/// in response to a <see cref="QueryPositionDomesticRequest"/>.
 /// </summary>
 public sealed record DomesticPositionMessage
 {
