@@ -1,7 +1,6 @@
 /*
  * Wraps a native client handle; a zero pointer marks it invalid.
  */
-using System.Runtime.CompilerServices;
 
 namespace SeldeVia.Sinopac.Api.Sor;
 
