@@ -168,12 +168,11 @@ public sealed class SignalServerClient
 
     private HubConnection BuildConnection(string userId, IConfiguration configuration)
     {
-        var builder = new HubConnectionBuilder()
+        return new HubConnectionBuilder()
             .WithAutomaticReconnect(new RetryPolicy())
             .WithUrl($"{_baseAddress}/ws?userId={userId.ToBase64()}")
             .ConfigureLogging(logging => logging.AddSerilog(CreateSignalRLogger(configuration), dispose: true))
             .Build();
-        return builder;
     }
 
     private static Logger CreateSignalRLogger(IConfiguration configuration) =>
@@ -198,7 +197,7 @@ public sealed class SignalServerClient
         IEnumerable<Subscription> subscriptions, IEnumerable<Contracts.Strategy> strategies)
     {
         SubscriptionsReceived?.Invoke(subscriptions, strategies);
-        Log.Information($"SubscriptionsReceived.");
+        Log.Information("SubscriptionsReceived.");
     }
     
     private void HandleTransactionsReceived(int strategyId, IEnumerable<Contracts.Transaction> transactions)
@@ -236,14 +235,14 @@ public sealed class SignalServerClient
     private Task SignalRConnectionReconnecting(Exception? exception)
     {
         ConnectionStatusChanged?.Invoke(ConnectionStatus.Reconnecting);
-        Log.Information($"Reconnecting to server... " + exception?.Message);
+        Log.Information("Reconnecting to server... " + exception?.Message);
         return Task.CompletedTask;
     }
 
     private Task SignalRConnectionClosed(Exception? exception)
     {
         ConnectionStatusChanged?.Invoke(ConnectionStatus.Disconnected);
-        Log.Information($"Disconnected from server. " + exception?.Message);
+        Log.Information("Disconnected from server. " + exception?.Message);
         return Task.CompletedTask;
     }
 

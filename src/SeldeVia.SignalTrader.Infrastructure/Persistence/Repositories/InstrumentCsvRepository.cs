@@ -23,8 +23,7 @@ namespace SeldeVia.SignalTrader.Infrastructure.Persistence.Repositories
             using var csv = new CsvReader(reader, CultureInfo.InvariantCulture);
             csv.Context.RegisterClassMap<InstrumentClassMap>();
 
-            var rawDatas = csv.GetRecords<InstrumentCsvRawData>();
-            foreach (var item in rawDatas)
+            foreach (var item in csv.GetRecords<InstrumentCsvRawData>())
             {
                 instruments.Add(new Instrument(
                     item.Symbol,
