@@ -674,7 +674,7 @@ public sealed class SorClient : IDisposable
             case 0x80:
                 Console.WriteLine($"\nHandleSorRequestAckEvent => MessageCode=0x80, Result={result}");
                 break;
-            case 0x81:
+            case SorFlowControlHandler.OrderMessageCode:
                 Console.WriteLine($"\nHandleSorRequestAckEvent => MessageCode=0x81, Result={result}");
                 break;
             case 0x83:
