@@ -170,7 +170,7 @@ public sealed class SignalServerClient
     {
         return new HubConnectionBuilder()
             .WithAutomaticReconnect(new RetryPolicy())
-            .WithUrl($"{_baseAddress}/ws?userId={userId.ToBase64()}")
+            .WithUrl($"{_baseAddress}/ws?userId={userId.ToBase64Url()}")
             .ConfigureLogging(logging => logging.AddSerilog(CreateSignalRLogger(configuration), dispose: true))
             .Build();
     }
@@ -300,7 +300,7 @@ public sealed class SignalServerClient
 
 static class Base64UrlExtensions
 {
-    internal static string ToBase64(this string input)
+    internal static string ToBase64Url(this string input)
     {
         // ——Base64 → 編碼（包含 + / =）
         var bytes = Encoding.UTF8.GetBytes(input);
