@@ -8,10 +8,10 @@ namespace SeldeVia.Sinopac.Api.Sor;
 /// <summary>
 /// Only MessageCode is printed, so ToString gives "SorQueryRequest { MessageCode = 128 }"
 /// whatever the task and parameters.
-/// The dictionary is compared by reference, so two requests built separately with identical
-/// parameters are unequal, while a copy and its original are equal.
-/// The copy shares the original's parameter dictionary and sequence number object, so
-/// parameters added through either record appear in both messages.
+/// The parameter dictionary is compared by reference, so two requests built separately with
+/// identical parameters are unequal, while a copy and its original are equal.
+/// A copy made by a with-expression shares the original's parameter dictionary and sequence
+/// number object, so parameters added through either record appear in both messages.
 /// </summary>
 public record SorQueryRequest
 {
